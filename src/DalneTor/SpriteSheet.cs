@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace DalneTor
+{
+    public class SpriteElement
+    {
+        public Rectangle rect;
+        public string name;
+        public SpriteElement() { }
+        public SpriteElement(Rectangle rect, string name)
+        {
+            this.rect = rect;
+            this.name = name;
+        }
+    }
+    public class SpriteSheet : IDisposable
+    {
+        public Dictionary<string, SpriteElement> sprites = new Dictionary<string, SpriteElement>();
+        public List<SpriteElement> spriteList = new List<SpriteElement>();
+        public Texture2D texture;
+
+        public static SpriteSheet Load(string str, string assetName, ContentManager Content)
+        {
+            return null;
+        }
+
+        public void Save(string str)
+        {
+            StreamWriter writer = new StreamWriter(str);
+            foreach (SpriteElement element in sprites.Values)
+            {
+                writer.WriteLine(element.name.ToString());
+                writer.WriteLine(element.rect.X.ToString() + " " + element.rect.Y.ToString() + " " + element.rect.Width.ToString() + " " + element.rect.Height.ToString());
+            }
+            writer.Close();
+        }
+
+        public void Dispose()
+        {
+            if (texture != null)
+                texture.Dispose();
+            texture = null;
+        }
+    }
+}
