@@ -391,11 +391,8 @@ namespace DalneTor
                             }
                             if (bFoundHome == false)
                             {
-                                if (bCleanPlacement == false)
-                                {
-                                    currentWidth++;
-                                    currentHeight++;
-                                }
+                                currentWidth++;
+                                currentHeight++;
                             }
                             else
                             {
