@@ -439,7 +439,7 @@ namespace DalneTor
 
             try
             {
-                outputTexture.Save(outDir.Text.Replace(".txt", ".png"), ImageFileFormat.Png);
+                outputTexture.Save(textBox2.Text.Replace(".txt", ".png"), ImageFileFormat.Png);
                 outputTexture.Dispose();
             }
             catch (Exception ex)
@@ -457,7 +457,7 @@ namespace DalneTor
 
             try
             {
-                sheet.Save(outDir.Text);
+                sheet.Save(textBox2.Text);
             }
             catch (Exception ex)
             {
@@ -505,7 +505,7 @@ namespace DalneTor
             fd.RestoreDirectory = false;
             if (fd.ShowDialog() == DialogResult.OK)
             {
-                outDir.Text = fd.FileName;
+                textBox2.Text = fd.FileName;
             }
         }
 
