@@ -27,7 +27,19 @@ namespace DalneTor
 
         public static SpriteSheet Load(string str, string assetName, ContentManager Content)
         {
-            return null;
+            SpriteSheet sheet = new SpriteSheet();
+            StreamReader reader = new StreamReader(str);
+            string name;
+            while ((name = reader.ReadLine()) != null)
+            {
+                string[] rect = reader.ReadLine().Split(' ');
+                SpriteElement element = new SpriteElement(new Rectangle(int.Parse(rect[0]), int.Parse(rect[1]), int.Parse(rect[2]), int.Parse(rect[3])), name);
+                sheet.sprites.Add(name, element);
+                sheet.spriteList.Add(element);
+            }
+            reader.Close();
+            sheet.texture = Content.Load<Texture2D>(assetName);
+            return sheet;
         }
 
         public void Save(string str)
