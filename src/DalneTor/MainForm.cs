@@ -16,7 +16,7 @@ namespace DalneTor
         ListBox spriteList;
         Label alphaColor;
         TextBox alphaText;
-        TextBox textBox2;
+        TextBox outputText;
         Label outDir;
         Button directory;
         Label labelSpacing;
@@ -38,7 +38,7 @@ namespace DalneTor
             this.spriteList = new System.Windows.Forms.ListBox();
             this.alphaColor = new System.Windows.Forms.Label();
             this.alphaText = new System.Windows.Forms.TextBox();
-            this.textBox2 = new System.Windows.Forms.TextBox();
+            this.outputText = new System.Windows.Forms.TextBox();
             this.outDir = new System.Windows.Forms.Label();
             this.directory = new System.Windows.Forms.Button();
             this.labelSpacing = new System.Windows.Forms.Label();
@@ -93,12 +93,12 @@ namespace DalneTor
             this.alphaText.Text = "00000000";
             this.alphaText.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             // 
-            // textBox2
+            // outputText
             // 
-            this.textBox2.Location = new System.Drawing.Point(101, 168);
-            this.textBox2.Name = "textBox2";
-            this.textBox2.Size = new System.Drawing.Size(451, 20);
-            this.textBox2.TabIndex = 5;
+            this.outputText.Location = new System.Drawing.Point(101, 168);
+            this.outputText.Name = "outputText";
+            this.outputText.Size = new System.Drawing.Size(451, 20);
+            this.outputText.TabIndex = 5;
             // 
             // outDir
             // 
@@ -149,7 +149,7 @@ namespace DalneTor
             this.Controls.Add(this.labelSpacing);
             this.Controls.Add(this.directory);
             this.Controls.Add(this.outDir);
-            this.Controls.Add(this.textBox2);
+            this.Controls.Add(this.outputText);
             this.Controls.Add(this.alphaText);
             this.Controls.Add(this.alphaColor);
             this.Controls.Add(this.spriteList);
@@ -439,7 +439,7 @@ namespace DalneTor
 
             try
             {
-                outputTexture.Save(textBox2.Text.Replace(".txt", ".png"), ImageFileFormat.Png);
+                outputTexture.Save(outputText.Text.Replace(".txt", ".png"), ImageFileFormat.Png);
                 outputTexture.Dispose();
             }
             catch (Exception ex)
@@ -457,7 +457,7 @@ namespace DalneTor
 
             try
             {
-                sheet.Save(textBox2.Text);
+                sheet.Save(outputText.Text);
             }
             catch (Exception ex)
             {
@@ -505,7 +505,7 @@ namespace DalneTor
             fd.RestoreDirectory = false;
             if (fd.ShowDialog() == DialogResult.OK)
             {
-                textBox2.Text = fd.FileName;
+                outputText.Text = fd.FileName;
             }
         }
 
