@@ -314,10 +314,8 @@ namespace DalneTor
                         // Don't allow the copied texture to intersect into any other existing texture
                         // Pick the one closest to the 'world origin', assuming the image fits in our current rect.
                         bool bNeedToAdd = true;
-                        bool bCleanPlacement = false;
                         while (bNeedToAdd)
                         {
-                            bCleanPlacement = false;
                             bool bFoundHome = false;
 
                             Rectangle closest = new Rectangle();
@@ -329,7 +327,6 @@ namespace DalneTor
                                 bool intersectsFreeSpace = false;
                                 if (newRect.Right + spacing <= currentWidth && newRect.Bottom + spacing <= currentHeight)
                                 {
-                                    bCleanPlacement = true;
                                     for (int q = 0; q < outputRects.Count; q++)
                                     {
                                         if (q == k)
@@ -356,10 +353,8 @@ namespace DalneTor
 
                                 intersectsFreeSpace = true;
                                 newRect = new Rectangle(existing.rect.Left, existing.rect.Bottom + spacing, biggest.Width, biggest.Height);
-                                bCleanPlacement = false;
                                 if (newRect.Right + spacing <= currentWidth && newRect.Bottom + spacing <= currentHeight)
                                 {
-                                    bCleanPlacement = true;
                                     intersectsFreeSpace = false;
                                     for (int q = 0; q < outputRects.Count; q++)
                                     {
