@@ -462,7 +462,6 @@ namespace DalneTor
 
         private GraphicsDevice CreateXNAGraphicsDevice()
         {
-            GraphicsDevice graphicsDevice;
             PresentationParameters pp = new PresentationParameters();
 
             pp.BackBufferHeight = 512;
@@ -482,9 +481,7 @@ namespace DalneTor
 
             pp.SwapEffect = SwapEffect.Discard;
 
-            graphicsDevice = new GraphicsDevice(GraphicsAdapter.DefaultAdapter, DeviceType.Hardware, Handle, new PresentationParameters());
-
-            return graphicsDevice;
+            return new GraphicsDevice(GraphicsAdapter.DefaultAdapter, DeviceType.Hardware, Handle, new PresentationParameters());
         }
 
         private void directory_Click(object sender, EventArgs e)
