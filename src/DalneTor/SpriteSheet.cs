@@ -25,10 +25,10 @@ namespace DalneTor
         public List<SpriteElement> spriteList = new List<SpriteElement>();
         public Texture2D texture;
 
-        public static SpriteSheet Load(string str, string assetName, ContentManager Content)
+        public static SpriteSheet Load(string path, string assetName, ContentManager Content)
         {
             SpriteSheet sheet = new SpriteSheet();
-            StreamReader reader = new StreamReader(str);
+            StreamReader reader = new StreamReader(path);
             string name;
             while ((name = reader.ReadLine()) != null)
             {
@@ -42,9 +42,9 @@ namespace DalneTor
             return sheet;
         }
 
-        public void Save(string str)
+        public void Save(string path)
         {
-            StreamWriter writer = new StreamWriter(str);
+            StreamWriter writer = new StreamWriter(path);
             foreach (SpriteElement element in sprites.Values)
             {
                 writer.WriteLine(element.name.ToString());
